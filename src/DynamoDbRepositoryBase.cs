@@ -1,0 +1,8 @@
+namespace CaldeDor.Repositories.DynamoDB
+{
+    /// <summary>
+    /// Internal and empty, so it adds no members.
+    /// </summary>
+    internal class DynamoDbRepositoryBase
+    { }
+}
