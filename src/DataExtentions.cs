@@ -13,7 +13,7 @@ namespace CaldeDor.Repositories.DynamoDB
         /// Rejects null before the dynamic dispatch, because a null dynamic argument could not pick
         /// an overload.
         /// </summary>
-        public static AttributeValue CreateAttributeValue(object val)
+        public static AttributeValue CreateAttributeValue(this object val)
         {
             if (val == null)
                 throw new ArgumentNullException("val", "Cannot write null to DynamoDB");

@@ -4,9 +4,9 @@ namespace CaldeDor.Repositories.DynamoDB
     using System.Collections.Generic;
     using System.Data;
     using System.Linq;
-    using Amazon;
-    using Amazon.DynamoDBv2;
-    using Amazon.DynamoDBv2.Model;
+    using global::Amazon;
+    using global::Amazon.DynamoDBv2;
+    using global::Amazon.DynamoDBv2.Model;
     using CaldeDor.Amazon;
     using CaldeDor.Dataspace;
     using CaldeDor.Diagnostics;
@@ -23,6 +23,11 @@ namespace CaldeDor.Repositories.DynamoDB
         private const string IdName = "id";
         private const string CreatedDate = "CREATEDDATE";
         private const string CreatedBy = "CREATEDBY";
+
+        static DynamoDbRepositoryBase()
+        {
+            AWSConfigs.InitializeCollections = true;
+        }
 
         protected DynamoDbRepositoryBase(AmazonCredentials credentials, string repositoryName)
         {
@@ -458,6 +463,11 @@ namespace CaldeDor.Repositories.DynamoDB
                 fromValue = fromDate;
                 toValue = toDate;
             }
+        }
+
+        private Dictionary<String, AttributeValue> CreateAttributeValues(T entity)
+        {
+            return entity.DataPoint.Coordinates.ToDictionary(ResolveDimensionToAttributeName, ResolveDimensionToAttributeValue);
         }
 
         //Memo: Code duplication. 

@@ -16,8 +16,12 @@ namespace CaldeDor.Repositories.DynamoDB
     {
         private readonly AmazonDynamoDBClient instance;
 
+        static DynamoDbRepositoryManager()
+        {
+            AWSConfigs.InitializeCollections = true;
+        }
         public DynamoDbRepositoryManager(AmazonCredentials creds)
-            : this(new DynamoDbCredentials(creds))
+            : this(creds as DynamoDbCredentials ?? new DynamoDbCredentials(creds))
         {
         }
         public DynamoDbRepositoryManager(DynamoDbCredentials credentials)
@@ -41,13 +45,14 @@ namespace CaldeDor.Repositories.DynamoDB
         {
             var keySchema = repositoryDefinition.PrimaryIndex.KeySchema.ToList();
 
-            // Secondary indexes carry only a name and a key schema, with no projection or
-            // throughput settings.
+            // Secondary indexes carry a name, a key schema and all attributes; the table is billed
+            // on demand, so no throughput is set.
             var localIndexes =
                 repositoryDefinition.LocalIndexes.Select(i => new LocalSecondaryIndex
                 {
                     IndexName = i.IndexName,
                     KeySchema = i.KeySchema.ToList(),
+                    Projection = new Projection { ProjectionType = ProjectionType.ALL },
                 }).ToList();
 
             var globalIndexes =
@@ -55,6 +60,7 @@ namespace CaldeDor.Repositories.DynamoDB
                 {
                     IndexName = i.IndexName,
                     KeySchema = i.KeySchema.ToList(),
+                    Projection = new Projection { ProjectionType = ProjectionType.ALL },
                 }).ToList();
 
             var request = new CreateTableRequest
@@ -63,7 +69,8 @@ namespace CaldeDor.Repositories.DynamoDB
                 KeySchema = keySchema,
                 LocalSecondaryIndexes = localIndexes,
                 GlobalSecondaryIndexes = globalIndexes,
-                TableName = repositoryDefinition.Name
+                TableName = repositoryDefinition.Name,
+                BillingMode = BillingMode.PAY_PER_REQUEST
             };
             CreateTableResponse res;
             try

@@ -8,7 +8,7 @@ namespace CaldeDor.Repositories.DynamoDB.Exceptions
     /// </summary>
     public class DataPointRepositoryException : Exception
     {
-        public DataPointRepositoryException(string message, Exception exception)
+        public DataPointRepositoryException(string message, Exception exception = null)
             : base(message, exception)
         {
         }
@@ -20,7 +20,7 @@ namespace CaldeDor.Repositories.DynamoDB.Exceptions
     /// </summary>
     public class DynamoDbRepositoryException : CaldeDor.Exceptions.DraririxException
     {
-        public DynamoDbRepositoryException(string message, Exception exception) : base(message, exception)
+        public DynamoDbRepositoryException(string message, Exception exception = null) : base(message, exception)
         {
         }
     }

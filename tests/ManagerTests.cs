@@ -1,0 +1,66 @@
+using System.Linq;
+using Amazon.DynamoDBv2;
+using Amazon.DynamoDBv2.Model;
+using CaldeDor.Repositories.DynamoDB.RepositoryDefinition;
+using Xunit;
+
+namespace CaldeDor.Repositories.DynamoDB.Tests
+{
+    public class ManagerTests
+    {
+        [Fact]
+        public void Create_makes_a_table_with_a_hash_key_alone()
+        {
+            var name = StandIn.NewTableName("create");
+            using (var manager = new DynamoDbRepositoryManager(StandIn.Credentials))
+            {
+                manager.Create(new DynamoDbRepositoryDefinition(name, new RepositoryIndex("id", ScalarAttributeType.S, null, null)));
+
+                var table = manager[name];
+                Assert.Equal("id", table.PrimaryIndex.HashAttributeName);
+                Assert.Equal(IndexType.Hash, table.PrimaryIndex.IndexType);
+                Assert.Empty(table.LocalIndexes);
+                Assert.Empty(table.GlobalIndexes);
+                manager.Delete(name);
+            }
+        }
+
+        [Fact]
+        public void Describe_reads_back_the_keys_of_the_local_and_global_indexes()
+        {
+            var name = StandIn.NewTableName("describe");
+            using (var manager = new DynamoDbRepositoryManager(StandIn.Credentials))
+            {
+                manager.Create(new DynamoDbRepositoryDefinition(name,
+                    new RepositoryIndex("id", ScalarAttributeType.S, "at", ScalarAttributeType.S),
+                    new[] { new RepositoryIndex("byKind", "id", ScalarAttributeType.S, "kind", ScalarAttributeType.N) },
+                    new[] { new RepositoryIndex("byOwner", "owner", ScalarAttributeType.S, "at", ScalarAttributeType.S) }));
+
+                var table = manager[name];
+                Assert.Equal(name, table.Name);
+                Assert.Equal(new[] { "id", "at" }, table.PrimaryIndex.KeySchema.Select(k => k.AttributeName));
+                var local = table.LocalIndexes.Single();
+                Assert.Equal(new object[] { "byKind", "id", ScalarAttributeType.S, "kind", ScalarAttributeType.N },
+                    new object[] { local.IndexName, local.HashAttributeName, local.HashAttributeType, local.RangeAttributeName, local.RangeAttributeType });
+                var global = table.GlobalIndexes.Single();
+                Assert.Equal(new object[] { "byOwner", "owner", ScalarAttributeType.S, "at", ScalarAttributeType.S },
+                    new object[] { global.IndexName, global.HashAttributeName, global.HashAttributeType, global.RangeAttributeName, global.RangeAttributeType });
+                manager.Delete(name);
+            }
+        }
+
+        [Fact]
+        public void Delete_removes_the_table()
+        {
+            var name = StandIn.NewTableName("delete");
+            using (var manager = new DynamoDbRepositoryManager(StandIn.Credentials))
+            {
+                manager.Create(new DynamoDbRepositoryDefinition(name, new RepositoryIndex("id", ScalarAttributeType.S, null, null)));
+
+                manager.Delete(name);
+
+                Assert.Throws<ResourceNotFoundException>(() => manager[name]);
+            }
+        }
+    }
+}
