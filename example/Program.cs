@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using Amazon.DynamoDBv2;
 using CaldeDor.Amazon;
 using CaldeDor.Repositories.DynamoDB;
@@ -42,6 +43,12 @@ namespace Example
         public static void Main(string[] args)
         {
             var endpoint = args.Length > 0 ? args[0] : Environment.GetEnvironmentVariable("DYNAMODB_ENDPOINT");
+            if (string.IsNullOrWhiteSpace(endpoint))
+            {
+                Console.Error.WriteLine("usage: Example <DynamoDB endpoint>, or set DYNAMODB_ENDPOINT");
+                Environment.ExitCode = 1;
+                return;
+            }
             var credentials = new DynamoDbCredentials("example", "example", "us-east-1", endpoint);
             var user = Guid.NewGuid();
             var day = new DateTime(2026, 12, 13);
@@ -53,6 +60,10 @@ namespace Example
                     globalIndexes: new[] { new RepositoryIndex("bySensor", "sensor", ScalarAttributeType.S, "takenAt", ScalarAttributeType.S) }));
                 try
                 {
+                    // DynamoDB makes a table in the background: wait until it is active.
+                    using (var client = new AmazonDynamoDBClient("example", "example", new AmazonDynamoDBConfig { ServiceURL = endpoint }))
+                        while (client.DescribeTable("readings").Table.TableStatus != TableStatus.ACTIVE) Thread.Sleep(100);
+
                     var repository = new ReadingRepository(credentials, "readings");
                     var readings = new[] { 18, 21, 19 }.Select((c, i) => new Reading { Sensor = "roof", TakenAt = day.AddHours(6 * i), Celsius = c }).ToList();
                     readings.ForEach(r => repository.Create(r, user));

@@ -36,12 +36,13 @@ namespace CaldeDor.Repositories.DynamoDB.Tests
     public sealed class ReadingTable : IDisposable
     {
         public readonly string Name = StandIn.NewTableName("readings");
-        private readonly DynamoDbRepositoryManager manager = new DynamoDbRepositoryManager(StandIn.Credentials);
+        private readonly StandInManager manager = new StandInManager();
 
         public ReadingTable()
         {
             manager.Create(new DynamoDbRepositoryDefinition(Name, new RepositoryIndex("id", ScalarAttributeType.S, null, null),
                 globalIndexes: new[] { new RepositoryIndex("bySensor", "sensor", ScalarAttributeType.S, "takenAt", ScalarAttributeType.S) }));
+            manager.WaitUntilActive(Name);
         }
 
         public void Dispose()

@@ -1,5 +1,8 @@
 using System;
+using System.Threading;
+using Amazon.DynamoDBv2;
 using CaldeDor.Repositories.DynamoDB.Configuration;
+using Xunit;
 
 namespace CaldeDor.Repositories.DynamoDB.Tests
 {
@@ -21,6 +24,21 @@ namespace CaldeDor.Repositories.DynamoDB.Tests
         public static string NewTableName(string job)
         {
             return job + "-" + Guid.NewGuid().ToString("N");
+        }
+    }
+
+    /// <summary>
+    /// The manager on the stand-in, which makes a table in the background as DynamoDB does.
+    /// </summary>
+    internal class StandInManager : DynamoDbRepositoryManager
+    {
+        public StandInManager() : base(StandIn.Credentials)
+        {
+        }
+
+        public void WaitUntilActive(string name)
+        {
+            Assert.True(SpinWait.SpinUntil(() => DynamoDbClient.DescribeTable(name).Table.TableStatus == TableStatus.ACTIVE, TimeSpan.FromSeconds(5)));
         }
     }
 }
