@@ -43,12 +43,10 @@ namespace CaldeDor.Repositories.DynamoDB.Tests
                 var table = manager[name];
                 Assert.Equal(name, table.Name);
                 Assert.Equal(new[] { "id", "at" }, table.PrimaryIndex.KeySchema.Select(k => k.AttributeName));
-                var local = table.LocalIndexes.Single();
                 Assert.Equal(new object[] { "byKind", "id", ScalarAttributeType.S, "kind", ScalarAttributeType.N },
-                    new object[] { local.IndexName, local.HashAttributeName, local.HashAttributeType, local.RangeAttributeName, local.RangeAttributeType });
-                var global = table.GlobalIndexes.Single();
+                    RepositoryDefinitionTests.Fields(table.LocalIndexes.Single()));
                 Assert.Equal(new object[] { "byOwner", "owner", ScalarAttributeType.S, "at", ScalarAttributeType.S },
-                    new object[] { global.IndexName, global.HashAttributeName, global.HashAttributeType, global.RangeAttributeName, global.RangeAttributeType });
+                    RepositoryDefinitionTests.Fields(table.GlobalIndexes.Single()));
                 manager.Delete(name);
             }
         }

@@ -17,6 +17,14 @@ namespace CaldeDor.Repositories.DynamoDB.Tests
             return keys;
         }
 
+        /// <summary>
+        /// An index's name and keys, to compare with what was expected in one assertion.
+        /// </summary>
+        internal static object[] Fields(RepositoryIndex index)
+        {
+            return new object[] { index.IndexName, index.HashAttributeName, index.HashAttributeType, index.RangeAttributeName, index.RangeAttributeType };
+        }
+
         [Fact]
         public void CreateDefinition_reads_the_primary_key_and_the_secondary_indexes()
         {
@@ -39,9 +47,7 @@ namespace CaldeDor.Repositories.DynamoDB.Tests
             Assert.Null(definition.PrimaryIndex.IndexName);
             Assert.Equal(IndexType.Hash | IndexType.Range, definition.PrimaryIndex.IndexType);
             Assert.Equal("at", definition.PrimaryIndex.RangeAttributeName);
-            var local = definition.LocalIndexes.Single();
-            Assert.Equal(new object[] { "byKind", "id", ScalarAttributeType.S, "kind", ScalarAttributeType.N },
-                new object[] { local.IndexName, local.HashAttributeName, local.HashAttributeType, local.RangeAttributeName, local.RangeAttributeType });
+            Assert.Equal(new object[] { "byKind", "id", ScalarAttributeType.S, "kind", ScalarAttributeType.N }, Fields(definition.LocalIndexes.Single()));
             var global = definition.GlobalIndexes.Single();
             Assert.Equal(IndexType.Hash, global.IndexType);
             Assert.Equal("owner", global.HashAttributeName);
