@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Amazon.DynamoDBv2.Model;
 using CaldeDor.Extensions;
@@ -48,12 +49,12 @@ namespace CaldeDor.Repositories.DynamoDB
         }
 
         /// <summary>
-        /// Null and empty elements are dropped; a sequence with none left is stored as the text
-        /// "[]", because sets cannot be empty.
+        /// Null and empty elements are dropped and repeats kept once, as a set holds neither; a
+        /// sequence with none left is stored as the text "[]", because sets cannot be empty.
         /// </summary>
         public static AttributeValue CreateEnumerableAttributeValue<T>(IEnumerable<T> val)
         {
-            List<string> strValues = val.Select(v => v.ToStandardString()).Where(s => !string.IsNullOrEmpty(s)).ToList();
+            List<string> strValues = val.Select(v => v.ToStandardString()).Where(s => !string.IsNullOrEmpty(s)).Distinct().ToList();
 
             if (!strValues.Any())
                 return new AttributeValue { S = "[]" };
@@ -68,7 +69,8 @@ namespace CaldeDor.Repositories.DynamoDB
 
         private static bool IsNumber(Type val)
         {
-            var typeCode = Type.GetTypeCode(val);
+            // An enum has its underlying integer's type code, but its text is the member name.
+            var typeCode = val.IsEnum ? TypeCode.String : Type.GetTypeCode(val);
             switch (typeCode)
             {
                 case TypeCode.SByte:
@@ -105,7 +107,7 @@ namespace CaldeDor.Repositories.DynamoDB
             var objects = o.AsObjectsCollection();
             var strToReturn = objects != null
                 ? objects.Select(ToStandardString).Where(s => !string.IsNullOrEmpty(s)).OrderBy(x => x).SerializeToJson()
-                : Convert.ToString(o);
+                : Convert.ToString(o, CultureInfo.InvariantCulture);
 
             return strToReturn;
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using CaldeDor.Dataspace;
 using CaldeDor.Repositories.DynamoDB.Exceptions;
 using Xunit;
@@ -14,13 +15,19 @@ namespace CaldeDor.Repositories.DynamoDB.Tests
             Assert.Equal("5", 5.CreateAttributeValue().N);
             Assert.Equal("abc", "abc".CreateAttributeValue().S);
             Assert.Equal("True", true.CreateAttributeValue().S);
+            Assert.Equal("Friday", DayOfWeek.Friday.CreateAttributeValue().S);
+
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try { Assert.Equal("1.5", 1.5.CreateAttributeValue().N); }
+            finally { CultureInfo.CurrentCulture = culture; }
         }
 
         [Fact]
-        public void Arrays_and_lists_become_sets_without_empty_elements_and_empty_ones_become_brackets()
+        public void Arrays_and_lists_become_sets_without_empty_or_repeated_elements_and_empty_ones_become_brackets()
         {
             Assert.Equal(new[] { "1", "2" }, new[] { 1, 2 }.CreateAttributeValue().NS);
-            Assert.Equal(new[] { "a", "b" }, new List<string> { "a", null, "", "b" }.CreateAttributeValue().SS);
+            Assert.Equal(new[] { "a", "b" }, new List<string> { "a", null, "", "b", "a" }.CreateAttributeValue().SS);
             Assert.Equal("[]", new string[] { null, "" }.CreateAttributeValue().S);
         }
 

@@ -65,15 +65,17 @@ namespace CaldeDor.Repositories.DynamoDB.Tests
         }
 
         [Fact]
-        public void GetRequiredAttributes_lists_the_key_attributes_of_every_index()
+        public void GetRequiredAttributes_lists_the_key_attributes_of_every_index_once()
         {
             var definition = new DynamoDbRepositoryDefinition("things",
                 new RepositoryIndex("id", ScalarAttributeType.S, "at", ScalarAttributeType.S),
-                globalIndexes: new[] { new RepositoryIndex("byOwner", "owner", ScalarAttributeType.N, null, null) });
+                new[] { new RepositoryIndex("byKind", "id", ScalarAttributeType.S, "kind", ScalarAttributeType.N) },
+                new[] { new RepositoryIndex("byOwner", "owner", ScalarAttributeType.N, "at", ScalarAttributeType.S) });
 
+            // ToDictionary also fails on a name listed twice.
             var attributes = definition.GetRequiredAttributes().ToDictionary(a => a.AttributeName, a => a.AttributeType);
 
-            Assert.Equal(new Dictionary<string, ScalarAttributeType> { { "id", ScalarAttributeType.S }, { "at", ScalarAttributeType.S }, { "owner", ScalarAttributeType.N } }, attributes);
+            Assert.Equal(new Dictionary<string, ScalarAttributeType> { { "id", ScalarAttributeType.S }, { "at", ScalarAttributeType.S }, { "kind", ScalarAttributeType.N }, { "owner", ScalarAttributeType.N } }, attributes);
         }
     }
 }

@@ -67,10 +67,9 @@ namespace CaldeDor.Repositories.DynamoDB.RepositoryDefinition
             var globSIndexAttributes = GlobalIndexes.SelectMany(CreateAttributeDefinitions);
             var locSIndexAttributes = LocalIndexes.SelectMany(CreateAttributeDefinitions);
             var primaryIndexAttributes = CreateAttributeDefinitions(PrimaryIndex);
-            // Union removes exact duplicate instances only; an attribute shared by several indexes
-            // can still show up more than once, because every index creates its own
-            // AttributeDefinition object.
-            var attributes =  locSIndexAttributes.Union(globSIndexAttributes).Union(primaryIndexAttributes).ToList();
+            // Every index creates its own AttributeDefinition objects, so an attribute shared by
+            // several indexes is kept once by its name; CreateTable refuses a name given twice.
+            var attributes =  locSIndexAttributes.Union(globSIndexAttributes).Union(primaryIndexAttributes).GroupBy(a => a.AttributeName).Select(g => g.First()).ToList();
             return attributes;
         }
         private static IEnumerable<AttributeDefinition> CreateAttributeDefinitions(RepositoryIndex fromIndex)
