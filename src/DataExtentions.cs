@@ -105,11 +105,9 @@ namespace CaldeDor.Repositories.DynamoDB
                 return ((DateTime) o).ToTimestamp();
 
             var objects = o.AsObjectsCollection();
-            var strToReturn = objects != null
+            return objects != null
                 ? objects.Select(ToStandardString).Where(s => !string.IsNullOrEmpty(s)).OrderBy(x => x).SerializeToJson()
                 : Convert.ToString(o, CultureInfo.InvariantCulture);
-
-            return strToReturn;
         }
     }
 }

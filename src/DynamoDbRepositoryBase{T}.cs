@@ -249,7 +249,7 @@ namespace CaldeDor.Repositories.DynamoDB
             keyConditions.Add(IdName, new Condition
             {
                 AttributeValueList = new List<AttributeValue> { new AttributeValue { S = ids.ToString() } },
-                ComparisonOperator = ComparisonOperator.EQ.ToString(),
+                ComparisonOperator = ComparisonOperator.EQ,
             });
 
             var queryReqest = new QueryRequest
@@ -356,13 +356,8 @@ namespace CaldeDor.Repositories.DynamoDB
             // everything else is PUT. Matching ignores case because the sets were built with
             // OrdinalIgnoreCase.
             var valueAttributes = attributes
-                .Select(attr => new { attr, key = attr.Key })
-                .Where(a => !excludedAttrs.Contains(a.key))
-                .Select(a => new { a, isIncrement = keysForIncrementalUpdate.Contains(a.key) })      //For incremental update
-                .Select(a => new { a, value = a.a.attr.Value })                                      //Collect only attribute value
-                .Select(a => new { k = new KeyValuePair<String, AttributeValueUpdate>(a.a.a.key, new AttributeValueUpdate { Action = a.a.isIncrement ? AttributeAction.ADD : AttributeAction.PUT, Value = a.value }) })
-                .Select(a => a.k)
-                .ToDictionary(k => k.Key, v => v.Value);
+                .Where(attr => !excludedAttrs.Contains(attr.Key))
+                .ToDictionary(attr => attr.Key, attr => new AttributeValueUpdate { Action = keysForIncrementalUpdate.Contains(attr.Key) ? AttributeAction.ADD : AttributeAction.PUT, Value = attr.Value });
 
             //Create/Update
             PutItem(new UpdateItemRequest
@@ -481,8 +476,7 @@ namespace CaldeDor.Repositories.DynamoDB
 
         private static AttributeValue ResolveDimensionToAttributeValue(Coordinate v)
         {
-            var name = v.Value;
-            return name.CreateAttributeValue();
+            return v.Value.CreateAttributeValue();
         }
         
         public abstract void OnCreate(T entity, Guid currentUserId);

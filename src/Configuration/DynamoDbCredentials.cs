@@ -15,7 +15,7 @@ namespace CaldeDor.Repositories.DynamoDB.Configuration
         {
             // Null or whitespace gives a null endpoint; any other string must be an absolute URI
             // or the constructor throws.
-            DynamoDbEndpoint = string.IsNullOrWhiteSpace(dynamoDbEndpoint) ? (Uri)null : new Uri(dynamoDbEndpoint);
+            DynamoDbEndpoint = string.IsNullOrWhiteSpace(dynamoDbEndpoint) ? null : new Uri(dynamoDbEndpoint);
         }
 
         public Uri DynamoDbEndpoint { get; private set; }

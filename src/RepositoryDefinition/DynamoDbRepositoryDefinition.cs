@@ -53,9 +53,7 @@ namespace CaldeDor.Repositories.DynamoDB.RepositoryDefinition
                 losParam.AddRange(
                     tableDescription.LocalSecondaryIndexes.Select( index => new RepositoryIndex(GetRepositoryIndex(index.IndexName, index.KeySchema, attributes))));
             
-            var result = new DynamoDbRepositoryDefinition(tableDescription.TableName, primaryIndex, losParam, glosParam);
-            
-            return result;
+            return new DynamoDbRepositoryDefinition(tableDescription.TableName, primaryIndex, losParam, glosParam);
         }
 
         /// <summary>
@@ -69,8 +67,7 @@ namespace CaldeDor.Repositories.DynamoDB.RepositoryDefinition
             var primaryIndexAttributes = CreateAttributeDefinitions(PrimaryIndex);
             // Every index creates its own AttributeDefinition objects, so an attribute shared by
             // several indexes is kept once by its name; CreateTable refuses a name given twice.
-            var attributes =  locSIndexAttributes.Union(globSIndexAttributes).Union(primaryIndexAttributes).GroupBy(a => a.AttributeName).Select(g => g.First()).ToList();
-            return attributes;
+            return locSIndexAttributes.Union(globSIndexAttributes).Union(primaryIndexAttributes).GroupBy(a => a.AttributeName).Select(g => g.First()).ToList();
         }
         private static IEnumerable<AttributeDefinition> CreateAttributeDefinitions(RepositoryIndex fromIndex)
         {
