@@ -67,10 +67,10 @@ namespace CaldeDor.Repositories.DynamoDB
             return new AttributeValue { NS = strValues };
         }
 
-        private static bool IsNumber(Type val)
+        private static bool IsNumber(Type type)
         {
             // An enum has its underlying integer's type code, but its text is the member name.
-            var typeCode = val.IsEnum ? TypeCode.String : Type.GetTypeCode(val);
+            var typeCode = type.IsEnum ? TypeCode.String : Type.GetTypeCode(type);
             switch (typeCode)
             {
                 case TypeCode.SByte:

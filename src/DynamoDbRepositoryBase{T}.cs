@@ -175,7 +175,7 @@ namespace CaldeDor.Repositories.DynamoDB
                 });
             }
 
-            var queryReqest = new QueryRequest()
+            var queryRequest = new QueryRequest()
             {
                 TableName = RepositoryDefinition.Name,
                 IndexName = index.IndexName,
@@ -189,11 +189,11 @@ namespace CaldeDor.Repositories.DynamoDB
             {
                 if (response != null)
                 {
-                    queryReqest.ExclusiveStartKey = response.LastEvaluatedKey;
+                    queryRequest.ExclusiveStartKey = response.LastEvaluatedKey;
                 }
 
                 //Query
-                response = DynamoDbClient.Query(queryReqest);
+                response = DynamoDbClient.Query(queryRequest);
                 if (response.HttpStatusCode == System.Net.HttpStatusCode.OK)
                 {
                     result.AddRange(response.Items.Select(CreateEntityFromDbObject).Where(x => !x.IsDeleted));
@@ -237,28 +237,28 @@ namespace CaldeDor.Repositories.DynamoDB
             return null;
         }
 
-        public override T GetByID(Guid ids)
+        public override T GetByID(Guid id)
         {
             // Guid.Empty is rejected before any request is made.
-            if (ids == Guid.Empty)
+            if (id == Guid.Empty)
             {
-                throw new ArgumentException(String.Format("Invalid id. Id: {0}", ids));
+                throw new ArgumentException(String.Format("Invalid id. Id: {0}", id));
             }
 
             var keyConditions = new Dictionary<string, Condition>();
             keyConditions.Add(IdName, new Condition
             {
-                AttributeValueList = new List<AttributeValue> { new AttributeValue { S = ids.ToString() } },
+                AttributeValueList = new List<AttributeValue> { new AttributeValue { S = id.ToString() } },
                 ComparisonOperator = ComparisonOperator.EQ,
             });
 
-            var queryReqest = new QueryRequest
+            var queryRequest = new QueryRequest
             {
                 TableName = RepositoryDefinition.Name,
                 KeyConditions = keyConditions,
             };
 
-            var response = DynamoDbClient.Query(queryReqest);
+            var response = DynamoDbClient.Query(queryRequest);
             if (response.HttpStatusCode == System.Net.HttpStatusCode.OK)
             {
                 //Get first object there is should be only one (according second unique index.
@@ -469,9 +469,9 @@ namespace CaldeDor.Repositories.DynamoDB
         private String ResolveDimensionToAttributeName(Coordinate k)
         {
             var keys = RepositoryDefinition.GetRequiredAttributes();
-            var name = keys.FirstOrDefault(f => String.Equals(f.AttributeName, k.Dimension, StringComparison.InvariantCultureIgnoreCase));
+            var keyAttribute = keys.FirstOrDefault(f => String.Equals(f.AttributeName, k.Dimension, StringComparison.InvariantCultureIgnoreCase));
 
-            return name != null ? name.AttributeName : k.Dimension;
+            return keyAttribute != null ? keyAttribute.AttributeName : k.Dimension;
         }
 
         private static AttributeValue ResolveDimensionToAttributeValue(Coordinate v)

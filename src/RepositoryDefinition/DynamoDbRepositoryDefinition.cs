@@ -73,21 +73,21 @@ namespace CaldeDor.Repositories.DynamoDB.RepositoryDefinition
         {
             // A null index contributes nothing rather than throwing.
             if (fromIndex == null) return new AttributeDefinition[] { };
-            var glosParam = new List<AttributeDefinition>();
+            var attributeDefinitions = new List<AttributeDefinition>();
             if ((fromIndex.IndexType & IndexType.Hash) == IndexType.Hash)
-                glosParam.Add(new AttributeDefinition
+                attributeDefinitions.Add(new AttributeDefinition
                 {
                     AttributeName = fromIndex.HashAttributeName,
                     AttributeType = fromIndex.HashAttributeType
                 });
             if ((fromIndex.IndexType & IndexType.Range) == IndexType.Range)
-                glosParam.Add(new AttributeDefinition
+                attributeDefinitions.Add(new AttributeDefinition
                 {
                     AttributeName = fromIndex.RangeAttributeName,
                     AttributeType = fromIndex.RangeAttributeType
                 });
 
-            return glosParam;
+            return attributeDefinitions;
         }
         /// <summary>
         /// Pairs each key element with its declared attribute type; only the first HASH and the

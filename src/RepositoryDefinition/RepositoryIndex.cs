@@ -57,21 +57,21 @@ namespace CaldeDor.Repositories.DynamoDB.RepositoryDefinition
         protected static IEnumerable<KeySchemaElement> GetKeySchema(RepositoryIndex forIndex)
         {
             if (forIndex == null) return new KeySchemaElement[] { };
-            var glosParam = new List<KeySchemaElement>();
+            var keySchema = new List<KeySchemaElement>();
             if ((forIndex.IndexType & RepositoryDefinition.IndexType.Hash) == RepositoryDefinition.IndexType.Hash)
-                glosParam.Add(new KeySchemaElement
+                keySchema.Add(new KeySchemaElement
                 {
                     AttributeName = forIndex.HashAttributeName,
                     KeyType = KeyType.HASH
                 });
             if ((forIndex.IndexType & RepositoryDefinition.IndexType.Range) == RepositoryDefinition.IndexType.Range)
-                glosParam.Add(new KeySchemaElement
+                keySchema.Add(new KeySchemaElement
                 {
                     AttributeName = forIndex.RangeAttributeName,
                     KeyType = KeyType.RANGE
                 });
 
-            return glosParam;
+            return keySchema;
         }
     }
 }
