@@ -99,9 +99,7 @@ namespace CaldeDor.Repositories.DynamoDB
             if (o == null)
                 return null;
 
-            var type = o.GetType();
-
-            if (type == typeof(DateTime))
+            if (o is DateTime)
                 return ((DateTime) o).ToTimestamp();
 
             var objects = o.AsObjectsCollection();
